@@ -1,0 +1,12 @@
+namespace Shared.Storage.PostgreSql.Reporting
+{
+    public static class PostgreSqlReportDatabaseProviderHelper
+    {
+        public static string CollectTableGarbageSql(string tableName, string keyColumnName)
+        {
+            return $"delete from {tableName} where ReportId = @ReportId and {keyColumnName} in " 
+                   + $"(select {keyColumnName} from {tableName} " 
+                   + "where ReportId = @ReportId limit 1000)";
+        }
+    }
+}

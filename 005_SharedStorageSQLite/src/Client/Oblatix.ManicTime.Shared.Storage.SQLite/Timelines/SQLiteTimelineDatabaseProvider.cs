@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.ManicTime.Shared;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql;
+using Shared.Storage.Databases.Sql.Timelines;
+using Shared.Storage.SQLite.Timelines.ChangeLogs;
+
+namespace Shared.Storage.SQLite.Timelines
+{
+	/// <summary>
+	/// Timeline sqlite database provider
+	/// </summary>
+	public class SQLiteTimelineDatabaseProvider : ISqlTimelineDatabaseProvider
+	{
+		public string ConnectionString { get; private set; }
+
+		public string GetChangeLogTablesSql()
+		{
+			return string.Format(@"select name from sqlite_master where type='table' AND name like '{0}%' escape '\'", SqlChangeLogTableNameGenerator.TableNamePrefix.Replace("_", "\\_"));
+		}
+
+		public string GetChangeRows(string changeLogKey)
+		{
+			return string.Format("select LastSequence, ContentId from {0} where LastSequence between @FromLastSequence and @ToLastSequence", GetChangeLogChangeTableName(changeLogKey));
+		}
+
+		public string GetContentSql(string changeLogKey)
+		{
+			return string.Format("select Content from {0} where ContentId = @ContentId", GetChangeLogContentTableName(changeLogKey));
+		}
+
+		public string ChangeRowsExistSql(string changeLogKey)
+		{
+			return string.Format("select 1 from {0} limit 1", GetChangeLogChangeTableName(changeLogKey));
+		}
+
+		public string ContentRowsExistSql(string changeLogKey)
+		{
+			return string.Format("select 1 from {0} limit 1", GetChangeLogContentTableName(changeLogKey));
+		}
+
+		public string CreateChangeLogSql()
+		{
+			return @"insert into ChangeLog(ChangeLogKey, State, Timestamp) values (@ChangeLogKey, @State, @Timestamp)";
+		}
+
+		public string UpdateChangeLogSql()
+		{
+			return @"update ChangeLog set State = @State, Timestamp = @Timestamp where ChangeLogkey = @ChangeLogKey and Timestamp = @CurrentTimestamp";
+		}
+
+		public string CreateChangeSql(string changeLogKey)
+		{
+			return string.Format(@"insert into {0} (LastSequence, ContentId) values(@LastSequence, @ContentId)", GetChangeLogChangeTableName(changeLogKey));
+		}
+
+		public DbTable ContentTable(string changeLogKey)
+		{
+			return DbTable.Create(GetChangeLogContentTableName(changeLogKey), ContentTableColumns);
+		}
+
+		public string CreateChangeLogChangeTableSql(string changeLogKey)
+		{
+			return ChangeLogDbScripts.CreateChangeLogChangeTable.Replace("{TableName}", GetChangeLogChangeTableName(changeLogKey));
+		}
+
+		public string CreateChangeLogContentTableSql(string changeLogKey)
+		{
+			return ChangeLogDbScripts.CreateChangeLogContentTable.Replace("{TableName}", GetChangeLogContentTableName(changeLogKey));
+		}
+
+		public string CreateEntitySourceMapTableSql(string publicChangeLogKey)
+		{
+			return ChangeLogDbScripts.CreateEntitySourceMapTable.Replace("{TableName}", GetEntitySourceMapTableName(publicChangeLogKey));
+		}
+
+		public string DeleteChangesSql(string changeLogKey, IEnumerable<string> lastSequenceParameters)
+		{
+			return string.Format("delete from {0} where LastSequence in ({1})", GetChangeLogChangeTableName(changeLogKey), string.Join(",", lastSequenceParameters.Select(p => "@" + p)));
+		}
+
+		public string DeleteAllChangesSql(string changeLogKey)
+		{
+			return string.Format("delete from {0}", GetChangeLogChangeTableName(changeLogKey));
+		}
+
+		public string DeleteAllContentSql(string changeLogKey)
+		{
+			return string.Format("delete from {0}", GetChangeLogContentTableName(changeLogKey));
+		}
+
+		public string DeleteContentSql(string changeLogKey, IEnumerable<string> contentIdParameters)
+		{
+			return string.Format("delete from {0} where ContentId in ({1})", GetChangeLogContentTableName(changeLogKey), string.Join(",", contentIdParameters.Select(p => "@" + p)));
+		}
+
+		public string DeleteTableSql(string tableName)
+		{
+			return string.Format("drop table if exists {0}", tableName);
+		}
+
+		public string GetChangeLogChangeTableName(string changeLogKey)
+		{
+			return SqlChangeLogTableNameGenerator.GetChangeLogChangeTableName(changeLogKey);
+		}
+
+		public string GetChangeLogContentTableName(string changeLogKey)
+		{
+			return SqlChangeLogTableNameGenerator.GetChangeLogContentTableName(changeLogKey);
+		}
+
+		public string GetEntitySourceMapTableName(string changeLogKey)
+		{
+			return SqlChangeLogTableNameGenerator.GetEntitySourceMapTableName(changeLogKey);
+		}
+
+		public string GetEntitySourceMapChangeIdsSql(string publicChangeLogKey, IEnumerable<string> entitySourceIdParameters)
+		{
+			return "select EntitySourceId, CurrentChangeSequence from " +
+				string.Format("{0} where EntityTypeId = @EntityTypeId ", GetEntitySourceMapTableName(publicChangeLogKey)) +
+				string.Format("and EntitySourceId in ({0})", string.Join(",", entitySourceIdParameters.Select(p => "@" + p)));
+		}
+
+		public string GetEntitySourceMapSourceIdsSql(string publicChangeLogKey, IEnumerable<string> entityIdParameters)
+		{
+			return "select EntityId, EntitySourceId from " +
+				string.Format("{0} where EntityTypeId = @EntityTypeId ", GetEntitySourceMapTableName(publicChangeLogKey)) +
+				string.Format("and EntityId in ({0})", string.Join(",", entityIdParameters.Select(p => "@" + p)));
+		}
+
+		public DbTable EntitySourceMapTable(string publicChangeLogKey)
+		{
+			return DbTable.Create(GetEntitySourceMapTableName(publicChangeLogKey), EntitySourceMapTableColumns);
+		}
+
+		public string UpdateEntitySourceMapEntrySql(string publicChangeLogKey)
+		{
+			return string.Format("update {0} ", GetEntitySourceMapTableName(publicChangeLogKey)) +
+				"set CurrentChangeSequence = @CurrentChangeSequence where EntityTypeId = @EntityTypeId and EntitySourceId = @EntitySourceId";
+		}
+
+		private static readonly DbColumn[] EntitySourceMapTableColumns = new DbColumn[]
+				{
+					DbColumn.Create<int>("EntityTypeId"),
+					DbColumn.Create<string>("EntitySourceId"),
+					DbColumn.Create<int>("EntityId"),
+					DbColumn.Create<int>("CurrentChangeSequence")
+				};
+
+		private static readonly DbColumn[] ContentTableColumns = new DbColumn[]
+		{
+			DbColumn.Create<int>("ContentId"),
+			DbColumn.Create<byte[]>("Content"),
+		};
+
+		public SQLiteTimelineDatabaseProvider(IGlobalAppSettingsSnapshot appSettingsSnapshot)
+		{
+			ConnectionString = appSettingsSnapshot.GetSQLiteConnectionString("Timeline", DatabaseTypes.Other, "ManicTimeCore.db");
+		}
+	}
+}
