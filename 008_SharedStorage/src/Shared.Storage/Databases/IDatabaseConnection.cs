@@ -1,0 +1,8 @@
+using System;
+
+namespace Shared.Storage.Databases
+{
+	public interface IDatabaseConnection : IDisposable
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using Autofac;
+
+namespace Shared.Storage.Databases
+{
+	public interface IDatabaseServiceProvider
+	{
+		void RegisterServices(ContainerBuilder builder);
+	}
+}
