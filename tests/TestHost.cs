@@ -41,7 +41,8 @@ namespace ManicTimeServer.Tests
         public static TestHost PostgreSql()
         {
             var connectionString = JsonValue.Create(CreatePostgreSqlDatabase()).ToJsonString();
-            return Create(@"{""timeline"":{""database"":{""provider"":""SQLite""}}," +
+            var timeline = JsonValue.Create("Data Source=" + Path.Combine(Path.GetTempPath(), "mts-" + Guid.NewGuid().ToString("N") + ".db")).ToJsonString();
+            return Create($@"{{""timeline"":{{""database"":{{""provider"":""SQLite"",""connectionString"":{timeline}}}}}," +
                           $@"""other"":{{""database"":{{""provider"":""PostgreSql"",""connectionString"":{connectionString}}}}}," +
                           $@"""reporting"":{{""database"":{{""provider"":""PostgreSql"",""connectionString"":{connectionString}}}}}}}");
         }

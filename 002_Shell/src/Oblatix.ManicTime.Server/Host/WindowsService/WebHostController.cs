@@ -1,10 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Threading.Tasks;
 using Autofac;
 using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Server.Handlers;
 using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.ConsoleWriting;
+using Oblatix.ManicTime.Shared.Logging;
+using Server.Shell;
 using Shared.Storage.DatabaseInitialization;
 using Shared.Storage.Databases;
 
@@ -22,6 +28,7 @@ namespace Oblatix.ManicTime.Server.Host.WindowsService
         };
 
         private readonly GlobalAppSettings _appSettings;
+        private HttpListener _listener;
 
         public IContainer Container { get; private set; }
 
@@ -65,6 +72,50 @@ namespace Oblatix.ManicTime.Server.Host.WindowsService
             foreach (var updater in Container.Resolve<IDatabaseUpdater[]>())
             {
                 updater.Update();
+            }
+        }
+
+        /// <summary>
+        /// Starts the HTTP listener at the settings' url; returns the message that says where it listens.
+        /// </summary>
+        public string Start(bool consoleHost, ServerStartupArguments arguments)
+        {
+            var handler = new WebRequestHandler(Container, _appSettings);
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(_appSettings.Url);
+            _listener.Start();
+            Task.Run(() => Listen(_listener, handler));
+
+            var message = string.Format("Listening on {0}", _appSettings.Url);
+            ApplicationLog.WriteInfo(message);
+            if (consoleHost)
+            {
+                ConsoleWriter.Info(message);
+            }
+            return message;
+        }
+
+        public void Stop()
+        {
+            _listener?.Close();
+            _listener = null;
+            Container?.Dispose();
+        }
+
+        private static async Task Listen(HttpListener listener, WebRequestHandler handler)
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception x) when (x is HttpListenerException || x is ObjectDisposedException || x is InvalidOperationException)
+                {
+                    return;
+                }
+                _ = Task.Run(() => handler.Handle(context));
             }
         }
     }

@@ -42,7 +42,7 @@ namespace Shared.Storage.PostgreSql.Sequences
 
                     var value = transaction.ExecuteScalar("select Value from Sequence where Name = @Name",
                         DbQueryParameter.Create("Name", name));
-                    var result = AsInt32(value) - incrementBy + 1;
+                    var result = value.AsInt32() - incrementBy + 1;
                     transaction.Commit();
                     return result;
                 }

@@ -16,6 +16,11 @@ namespace Shared.Storage.SQLite.Timelines
 	{
 		public string ConnectionString { get; private set; }
 
+		public string CreateChangeLogTableSql()
+		{
+			return ChangeLogDbScripts.CreateChangeLogTable;
+		}
+
 		public string GetChangeLogTablesSql()
 		{
 			return string.Format(@"select name from sqlite_master where type='table' AND name like '{0}%' escape '\'", SqlChangeLogTableNameGenerator.TableNamePrefix.Replace("_", "\\_"));

@@ -23,6 +23,7 @@ namespace Shared.Storage.SQLite.Windows
 
         public void CreateDatabase(string databasePath)
         {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(databasePath));
             SQLiteConnection.CreateFile(databasePath);
         }
 

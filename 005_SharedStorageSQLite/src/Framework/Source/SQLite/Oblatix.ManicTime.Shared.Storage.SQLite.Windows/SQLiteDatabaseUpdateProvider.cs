@@ -31,7 +31,7 @@ namespace Shared.Storage.SQLite.DatabaseInitialization
 			_providerFactory = providerFactory;
 			_tempFileHandler = tempFileHandler;
 			_provider = provider;
-			_database = databaseProvider.GetDatabase(connectionString, createDatabaseIfDoesNotExist: false);
+			_database = databaseProvider.GetDatabase(connectionString, useConnectionPool: false);
 			_connectionString = connectionString;
 			DatabasePath = provider.GetDatabasePath(_connectionString);
 

@@ -1,0 +1,7 @@
+namespace Shared.Storage.DatabaseInitialization.Sql
+{
+	public interface ISqlDatabaseUpdaterProviderFactory
+	{
+		IDatabaseUpdaterProvider Create(string connectionString);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Shared.Storage.DatabaseVersioning
+{
+	public enum DatabaseVersionCheckResult
+	{
+		UpToDate,
+		Create,
+		Upgrade,
+		NewerThanProgram
+	}
+}
