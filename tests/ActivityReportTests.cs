@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
-using System.Text.Json.Nodes;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Shared.Storage.Reporting;
 using Shared.Storage.Reporting.ActivityReport;
-using Shared.Storage.Reporting.ActivityReport.Sql;
 using Xunit;
 
 namespace ManicTimeServer.Tests
@@ -75,7 +74,7 @@ namespace ManicTimeServer.Tests
             }
 
             // A new container over the same databases reads the rows from the tables, not from the cache.
-            using var reopened = Reopen(host, provider);
+            using var reopened = Reopen(host);
             var db2 = reopened.Container.Resolve<IActivityReportDatabase>();
             using (var tx = await db2.StartTransactionAsync(CancellationToken.None))
             {
@@ -86,7 +85,8 @@ namespace ManicTimeServer.Tests
                 Assert.Equal(("folder2", 2), db2.GetFolders(tx, a, new[] { "f1", "f9" }).Select(f => (f.Name, f.CurrentChangeSequence)).Single());
                 var groups = db2.GetGroups(tx, a, new[] { "g1", "g2" }).OrderBy(g => g.GroupId).ToList();
                 Assert.Equal(new[] { "one", "two2" }, groups.Select(g => g.Name));
-                Assert.Equal((true, new byte[] { 1, 2 }, (byte) 3, "fk"), (groups[1].SkipColor, groups[1].Icon16, groups[1].ReportGroupType, groups[1].Key));
+                Assert.Equal((true, (byte) 3, "fk"), (groups[1].SkipColor, groups[1].ReportGroupType, groups[1].Key));
+                Assert.Equal(new byte[] { 1, 2 }, groups[1].Icon16);
                 Assert.Equal("list2", db2.GetGroupLists(tx, a, new[] { "L1" }).Single().Name);
                 Assert.Equal(new[] { "g1:0", "g2:1" }, db2.GetGroupListItems(tx, a, new[] { "L1" }).Select(i => $"{i.GroupId}:{i.DisplayOrder}").OrderBy(s => s));
                 Assert.Equal(new[] { "L1:g1", "L1:g2", "L2:g2" },
@@ -138,7 +138,7 @@ namespace ManicTimeServer.Tests
                 tx.Commit();
             }
 
-            using var reopened = Reopen(host, provider);
+            using var reopened = Reopen(host);
             var db2 = reopened.Container.Resolve<IActivityReportDatabase>();
             using (var tx = await db2.StartTransactionAsync(CancellationToken.None))
             {
@@ -146,18 +146,9 @@ namespace ManicTimeServer.Tests
             }
         }
 
-        private static TestHost Reopen(TestHost host, string provider)
-        {
-            var connectionString = host.Container.Resolve<ISqlActivityReportDatabaseProvider>().ConnectionString;
-            JsonObject Database(string name) => new JsonObject
-            {
-                ["database"] = name == "SQLite" ? new JsonObject { ["provider"] = name } : new JsonObject { ["provider"] = name, ["connectionString"] = connectionString }
-            };
-            return TestHost.Create(new JsonObject
-            {
-                ["dataDir"] = host.DataDir, ["timeline"] = Database("SQLite"), ["other"] = Database(provider), ["reporting"] = Database(provider)
-            }.ToJsonString());
-        }
+        // The same settings file: the same databases.
+        private static TestHost Reopen(TestHost host) =>
+            TestHost.Create(File.ReadAllText(Path.Combine(host.Folder, "ManicTimeServerSettings.json")));
 
         private static ReportGroupRow Group(string id, string name) =>
             new ReportGroupRow { GroupId = id, ReportGroupType = 3, KeyHash = "h" + id, Key = "fk", Name = name, FolderId = "f1", GroupType = "t" };

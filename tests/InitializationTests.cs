@@ -65,8 +65,7 @@ namespace ManicTimeServer.Tests
         public void Initialize_CreatesDatabasesWithTablesAndVersionRows_SecondRunChangesNothing(bool postgreSql)
         {
             using var host = Host(postgreSql);
-            Assert.True(File.Exists(Path.Combine(host.DataDir, "ManicTimeCore.db")));
-            Assert.Equal(!postgreSql, File.Exists(Path.Combine(host.DataDir, "ManicTimeReports.db")));
+            Assert.All(new[] { "ManicTimeCore.db", "ManicTimeReports.db" }, name => Assert.Equal(!postgreSql, File.Exists(Path.Combine(host.DataDir, name))));
             var tables = Rows(host, postgreSql, postgreSql
                 ? "select table_name from information_schema.tables where table_schema = 'public'"
                 : "select name from sqlite_master where type = 'table'").Select(t => t.ToLowerInvariant()).ToList();
