@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Autofac;
 using Shared.Storage.Reporting;
 using Shared.Storage.Reporting.ActivityReport;
+using Shared.Storage.Timelines;
 using Xunit;
 
 namespace ManicTimeServer.Tests
@@ -144,6 +145,62 @@ namespace ManicTimeServer.Tests
             {
                 Assert.Equal("group:name", db2.GetActivities(tx, new[] { 1 }, Day.AddHours(-1), Day.AddHours(1)).Single().SourceId);
             }
+        }
+
+        [Theory, InlineData("SQLite"), InlineData("PostgreSql")]
+        public async Task Caches_give_what_the_database_holds_after_a_restart_a_rollback_and_a_change_by_the_caller(string provider)
+        {
+            using var host = provider == "SQLite" ? TestHost.SQLite() : TestHost.PostgreSql();
+            var timeline = host.Container.Resolve<ITimelineDatabase>();
+            var db = host.Container.Resolve<IActivityReportDatabase>();
+            var folder = new ReportFolderRow { FolderId = "f1", Key = "fk", Name = "folder" };
+            ChangeLogRow created;
+            int a;
+            using (var tx = await timeline.StartTransactionAsync(CancellationToken.None))
+            {
+                created = timeline.CreateChangeLog(tx, "log", "Created");
+                tx.Commit();
+            }
+            using (var tx = await db.StartTransactionAsync(CancellationToken.None))
+            {
+                a = db.GetReportId(tx, "report-a");
+                db.CreateFolder(tx, a, folder);
+                db.CreateGroups(tx, a, new[] { Group("g1", "one") });
+                tx.Commit();
+            }
+
+            // The caller's row changed after it was written.
+            folder.Name = "changed";
+            using (var tx = await db.StartTransactionAsync(CancellationToken.None))
+                Assert.Equal("folder", db.GetFolders(tx, a, new[] { "f1" }).Single().Name);
+
+            // Written, and read inside the transaction, then disposed without commit.
+            using (var tx = await timeline.StartTransactionAsync(CancellationToken.None))
+                Assert.NotNull(timeline.UpdateChangeLog(tx, "log", "Rolled back", created.Timestamp));
+            using (var tx = await db.StartTransactionAsync(CancellationToken.None))
+            {
+                Assert.True(db.UpdateFolder(tx, a, new ReportFolderRow { FolderId = "f1", Key = "fk", Name = "rolled back" }));
+                Assert.True(db.UpdateGroup(tx, a, Group("g1", "rolled back")));
+                Assert.Equal("rolled back", db.GetGroups(tx, a, new[] { "g1" }).Single().Name);
+            }
+            Assert.Equal("Created", timeline.GetChangeLog("log").State);
+            using (var tx = await db.StartTransactionAsync(CancellationToken.None))
+            {
+                Assert.Equal("folder", db.GetFolders(tx, a, new[] { "f1" }).Single().Name);
+                Assert.Equal("one", db.GetGroups(tx, a, new[] { "g1" }).Single().Name);
+            }
+
+            // Restarted: the change log is read from its table and updated with the timestamp it gives.
+            using var reopened = Reopen(host);
+            var timeline2 = reopened.Container.Resolve<ITimelineDatabase>();
+            var found = timeline2.GetChangeLog("log");
+            Assert.Equal(created.Timestamp, found.Timestamp);
+            using (var tx = await timeline2.StartTransactionAsync(CancellationToken.None))
+            {
+                Assert.NotNull(timeline2.UpdateChangeLog(tx, "log", "Published", found.Timestamp));
+                tx.Commit();
+            }
+            Assert.Equal("Published", timeline2.GetChangeLog("log").State);
         }
 
         // The same settings file: the same databases.

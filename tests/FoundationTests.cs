@@ -1,11 +1,15 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.Database;
 using Shared.Storage.Databases;
+using Shared.Storage.MsSql;
 using Shared.Storage.SQLite;
 using Shared.Storage.SQLite.Windows;
 using Xunit;
@@ -37,7 +41,7 @@ namespace ManicTimeServer.Tests
             }
             using (var transaction = database.StartTransactionAsync(CancellationToken.None).Result)
             {
-                transaction.ExecuteNonQuery("insert into Item (Id, Name) values (@Id, @Name)", DbQueryParameter.Create("Id", 100), DbQueryParameter.Create("Name", null));
+                transaction.ExecuteNonQuery("insert into Item (Id, Name) values (@Id, @Name)", DbQueryParameter.Create("Id", 100), DbQueryParameter.Create<string>("Name", null));
             }
 
             using var connection = database.OpenConnectionAsync(CancellationToken.None).Result;
@@ -87,6 +91,57 @@ namespace ManicTimeServer.Tests
             Assert.Equal("Host=a", settings.GetConnectionString("ActivityReport", DatabaseTypes.Reporting));
             Assert.Equal("Host=r", settings.GetConnectionString("GroupReport", DatabaseTypes.Reporting));
             Assert.Null(settings.GetConnectionString("Timeline", DatabaseTypes.Other));
+        }
+    }
+
+    /// <summary>
+    /// Runs after the parallel tests: once SqlClient is loaded, the SQLite registration's scan of every loaded type meets one of its types that does not load on this runtime.
+    /// </summary>
+    [CollectionDefinition(nameof(SqlServerClientTests), DisableParallelization = true)]
+    public class SqlServerClientCollection
+    {
+    }
+
+    [Collection(nameof(SqlServerClientTests))]
+    public class SqlServerClientTests
+    {
+        [Fact]
+        public void Null_binary_goes_to_SQL_Server_as_varbinary_through_parameters_and_inserts()
+        {
+            var command = new SqlCommand();
+            byte[] icon = null;
+            using (var transaction = new MsSqlDatabaseTransaction(null, NoServer.Create<IDbTransaction>(command), c => { }))
+            {
+                transaction.ExecuteNonQuery("update", DbQueryParameter.Create("Icon", icon), DbQueryParameter.Create("Name", "name"));
+                transaction.Insert(DbTable.Create("T", DbColumn.Create<byte[]>("Icon"), DbColumn.Create<string>("Name")), new[] { new object[] { null, null } });
+            }
+
+            Assert.Equal(new[] { SqlDbType.VarBinary, SqlDbType.NVarChar, SqlDbType.VarBinary, SqlDbType.NVarChar },
+                command.Parameters.Cast<SqlParameter>().Select(p => p.SqlDbType));
+        }
+
+        /// <summary>
+        /// A transaction, connection and command that run nothing: the command's parameters are made on a real SqlCommand, no server needed.
+        /// </summary>
+        public class NoServer : DispatchProxy
+        {
+            private SqlCommand _command;
+
+            public static T Create<T>(SqlCommand command)
+            {
+                var proxy = DispatchProxy.Create<T, NoServer>();
+                ((NoServer) (object) proxy)._command = command;
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+            {
+                "get_Connection" => Create<IDbConnection>(_command),
+                "CreateCommand" => Create<IDbCommand>(_command),
+                "CreateParameter" => _command.CreateParameter(),
+                "get_Parameters" => _command.Parameters,
+                _ => method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null
+            };
         }
     }
 }

@@ -130,6 +130,19 @@ namespace ManicTimeServer.Tests
             Assert.Equal($"{work.CommonId}:3000", Rows(db.GetTopGroups(t, one, Tag, 5, All(), null, null, 0), g => $"{g.CommonId}:{g.TotalSeconds}"));
             db.CollectTimeGarbage(t, ByHour, TagList, r1);
             Assert.Equal($"{r2}:100", Rows(db.GetTotalSecondsByReportIds(t, both, null, TagList, All(), null, null, 0), r => $"{r.ReportId}:{r.TotalSeconds}"));
+
+            // A subtracted table first in the query: 1800 + 3600 - 1800.
+            int r3 = db.GetReportId(t, "report 3");
+            db.CreateGroupTimes(t, ByHour, TagList, r3, new[]
+            {
+                new GroupTimeRow { Hour = H("2024-02-01 10:00"), CommonId = a.CommonId, TotalSeconds = 1800 },
+                new GroupTimeRow { Hour = H("2024-02-01 11:00"), CommonId = a.CommonId, TotalSeconds = 3600 }
+            });
+            Assert.Equal(3600, db.GetTotalHours(t, new[] { r3 }, TagList, new Dictionary<TableHourQueryKey, TableHourQuery[]>
+            {
+                { new TableHourQueryKey(GroupReportTimeGrouping.Hour, "-"), new[] { new TableHourQuery(H("2024-02-01 10:00"), H("2024-02-01 10:00")) } },
+                { new TableHourQueryKey(GroupReportTimeGrouping.Hour), new[] { new TableHourQuery(H("2024-02-01 10:00"), H("2024-02-01 11:00")) } }
+            }, null, null, 0));
         }
     }
 }

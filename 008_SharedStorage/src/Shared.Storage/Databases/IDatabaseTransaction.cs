@@ -8,6 +8,11 @@ namespace Shared.Storage.Databases
 		void Commit();
 
 		/// <summary>
+		/// Runs the action when the transaction is disposed, committed or rolled back.
+		/// </summary>
+		void WhenEnded(Action action);
+
+		/// <summary>
 		/// Inserts the rows, values in the order of the table's columns, several rows to a statement.
 		/// </summary>
 		void Insert(DbTable table, IEnumerable<object[]> rows);

@@ -13,7 +13,7 @@ namespace Shared.Storage.Timelines
 		Task<IDatabaseTransaction> StartTransactionAsync(CancellationToken cancellationToken);
 
 		/// <summary>
-		/// The change-log row last written by this program, or null.
+		/// The change-log row: the one last written by this program in a transaction not yet ended, else the database's; or null.
 		/// </summary>
 		ChangeLogRow GetChangeLog(string changeLogKey);
 

@@ -56,6 +56,11 @@ namespace Shared.Storage.SQLite.Timelines
 			return @"update ChangeLog set State = @State, Timestamp = @Timestamp where ChangeLogkey = @ChangeLogKey and Timestamp = @CurrentTimestamp";
 		}
 
+		public string GetChangeLogSql()
+		{
+			return @"select ChangeLogKey, State, Timestamp from ChangeLog where ChangeLogKey = @ChangeLogKey";
+		}
+
 		public string CreateChangeSql(string changeLogKey)
 		{
 			return string.Format(@"insert into {0} (LastSequence, ContentId) values(@LastSequence, @ContentId)", GetChangeLogChangeTableName(changeLogKey));

@@ -66,6 +66,8 @@ namespace Shared.Storage.Databases.Sql
 				var dbParameter = command.CreateParameter();
 				dbParameter.ParameterName = "@" + parameter.Name;
 				dbParameter.Value = parameter.Value ?? DBNull.Value;
+				if (parameter.Value == null && parameter.Type == typeof(byte[]))
+					dbParameter.DbType = DbType.Binary;
 				command.Parameters.Add(dbParameter);
 			}
 			return command;

@@ -13,6 +13,7 @@ namespace Shared.Storage.Databases.Sql
 	{
 		private readonly IDbTransaction _transaction;
 		private bool _isCommitted;
+		private readonly List<Action> _endedActions = new List<Action>();
 
 		protected DatabaseTransaction(ISqlDatabase database, IDbTransaction transaction)
 			: base(database, transaction.Connection)
@@ -47,6 +48,11 @@ namespace Shared.Storage.Databases.Sql
 			_isCommitted = true;
 		}
 
+		public void WhenEnded(Action action)
+		{
+			_endedActions.Add(action);
+		}
+
 		public void Insert(DbTable table, IEnumerable<object[]> rows)
 		{
 			var columns = string.Join(", ", table.Columns.Select(c => c.Name));
@@ -61,7 +67,7 @@ namespace Shared.Storage.Databases.Sql
 					for (var column = 0; column < names.Length; column++)
 					{
 						names[column] = $"p{row}_{column}";
-						parameters.Add(DbQueryParameter.Create(names[column], batch[row][column]));
+						parameters.Add(DbQueryParameter.Create(names[column], batch[row][column], table.Columns[column].Type));
 					}
 					sql.Append(row == 0 ? "" : ", ").Append("(@").Append(string.Join(", @", names)).Append(')');
 				}
@@ -98,6 +104,7 @@ namespace Shared.Storage.Databases.Sql
 			finally
 			{
 				_transaction.Dispose();
+				_endedActions.ForEach(action => action());
 			}
 		}
 

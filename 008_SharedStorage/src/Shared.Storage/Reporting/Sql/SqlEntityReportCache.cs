@@ -1,9 +1,10 @@
 using System.Collections.Generic;
+using Shared.Storage.Databases;
 
 namespace Shared.Storage.Reporting.Sql
 {
 	/// <summary>
-	/// The folder, group and group-list rows of each report as last read or written.
+	/// The folder, group and group-list rows of each report as last read.
 	/// </summary>
 	public class SqlEntityReportCache
 	{
@@ -70,6 +71,15 @@ namespace Shared.Storage.Reporting.Sql
 					if (_rowsByReport.TryGetValue(reportId, out var reportRows))
 						reportRows.Remove(id);
 				}
+			}
+
+			/// <summary>
+			/// Drops the row now and again when the transaction ends, committed or not, so that the next read takes what the database holds.
+			/// </summary>
+			public void Remove(IDatabaseQueryable queryable, int reportId, string id)
+			{
+				Remove(reportId, id);
+				(queryable as IDatabaseTransaction)?.WhenEnded(() => Remove(reportId, id));
 			}
 
 			public void Clear(int reportId)

@@ -89,20 +89,20 @@ namespace Shared.Storage.Reporting.Sql
 		public void CreateFolder(IDatabaseTransaction transaction, int reportId, ReportFolderRow folder)
 		{
 			transaction.ExecuteNonQuery(_entityProvider.CreateFolderSql(), FolderParameters(reportId, folder));
-			_cache.Folders.Set(reportId, folder.FolderId, folder);
+			_cache.Folders.Remove(transaction, reportId, folder.FolderId);
 		}
 
 		public bool UpdateFolder(IDatabaseTransaction transaction, int reportId, ReportFolderRow folder)
 		{
 			var updated = transaction.ExecuteNonQuery(_entityProvider.UpdateFolderSql(), FolderParameters(reportId, folder)) > 0;
 			if (updated)
-				_cache.Folders.Set(reportId, folder.FolderId, folder);
+				_cache.Folders.Remove(transaction, reportId, folder.FolderId);
 			return updated;
 		}
 
 		public bool DeleteFolder(IDatabaseTransaction transaction, int reportId, string folderId)
 		{
-			_cache.Folders.Remove(reportId, folderId);
+			_cache.Folders.Remove(transaction, reportId, folderId);
 			return transaction.ExecuteNonQuery(_entityProvider.DeleteFolderSql(), ReportIdParameter(reportId), DbQueryParameter.Create("FolderId", folderId)) > 0;
 		}
 
@@ -142,7 +142,7 @@ namespace Shared.Storage.Reporting.Sql
 				reportId, g.GroupId, g.ReportGroupType, g.KeyHash, g.Key, g.Name, g.Color, g.SkipColor, g.Icon16, g.Icon32,
 				g.FolderId, g.GroupType, g.SourceId, g.CurrentChangeSequence, g.CurrentChangeRandomValue, g.Other
 			}));
-			rows.ForEach(g => _cache.Groups.Set(reportId, g.GroupId, g));
+			rows.ForEach(g => _cache.Groups.Remove(transaction, reportId, g.GroupId));
 		}
 
 		public bool UpdateGroup(IDatabaseTransaction transaction, int reportId, ReportGroupRow group)
@@ -165,13 +165,13 @@ namespace Shared.Storage.Reporting.Sql
 				DbQueryParameter.Create("CurrentChangeRandomValue", group.CurrentChangeRandomValue),
 				DbQueryParameter.Create("Other", group.Other)) > 0;
 			if (updated)
-				_cache.Groups.Set(reportId, group.GroupId, group);
+				_cache.Groups.Remove(transaction, reportId, group.GroupId);
 			return updated;
 		}
 
 		public bool DeleteGroup(IDatabaseTransaction transaction, int reportId, string groupId)
 		{
-			_cache.Groups.Remove(reportId, groupId);
+			_cache.Groups.Remove(transaction, reportId, groupId);
 			return transaction.ExecuteNonQuery(_entityProvider.DeleteGroupSql(), ReportIdParameter(reportId), DbQueryParameter.Create("GroupId", groupId)) > 0;
 		}
 
@@ -211,20 +211,20 @@ namespace Shared.Storage.Reporting.Sql
 		public void CreateGroupList(IDatabaseTransaction transaction, int reportId, ReportGroupListRow groupList)
 		{
 			transaction.ExecuteNonQuery(_entityProvider.CreateGroupListSql(), GroupListParameters(reportId, groupList));
-			_cache.GroupLists.Set(reportId, groupList.GroupListId, groupList);
+			_cache.GroupLists.Remove(transaction, reportId, groupList.GroupListId);
 		}
 
 		public bool UpdateGroupList(IDatabaseTransaction transaction, int reportId, ReportGroupListRow groupList)
 		{
 			var updated = transaction.ExecuteNonQuery(_entityProvider.UpdateGroupListSql(), GroupListParameters(reportId, groupList)) > 0;
 			if (updated)
-				_cache.GroupLists.Set(reportId, groupList.GroupListId, groupList);
+				_cache.GroupLists.Remove(transaction, reportId, groupList.GroupListId);
 			return updated;
 		}
 
 		public bool DeleteGroupList(IDatabaseTransaction transaction, int reportId, string groupListId)
 		{
-			_cache.GroupLists.Remove(reportId, groupListId);
+			_cache.GroupLists.Remove(transaction, reportId, groupListId);
 			return transaction.ExecuteNonQuery(_entityProvider.DeleteGroupListSql(), ReportIdParameter(reportId), DbQueryParameter.Create("GroupListId", groupListId)) > 0;
 		}
 
@@ -292,6 +292,7 @@ namespace Shared.Storage.Reporting.Sql
 			foreach (var row in GetByIds(queryable, reportId, missingIds, getSql, readRow))
 			{
 				cache.Set(reportId, getId(row), row);
+				(queryable as IDatabaseTransaction)?.WhenEnded(() => cache.Remove(reportId, getId(row)));
 				rows.Add(row);
 			}
 			return rows;

@@ -226,7 +226,7 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
                     sql.AppendLine("union all");
                 }
 
-                sql.AppendLine($"select {reportIdSqlColumn}{selectColumnsSql}, {hourByTimegrouping.Key.HourSign}TotalSeconds");
+                sql.AppendLine($"select {reportIdSqlColumn}{selectColumnsSql}, {hourByTimegrouping.Key.HourSign}TotalSeconds TotalSeconds");
                 sql.AppendLine($"from {TablePrefix}TagListBy{hourByTimegrouping.Key.TimeGrouping} where ");
 
                 var filters = new[]
@@ -321,7 +321,7 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
                     sql.AppendLine("union all");
                 }
 
-                sql.AppendLine($"select ReportId, Hour, {hourByTimegrouping.Key.HourSign}TotalSeconds");
+                sql.AppendLine($"select ReportId, Hour, {hourByTimegrouping.Key.HourSign}TotalSeconds TotalSeconds");
                 sql.AppendLine($"from {GetGroupTimeTableName(hourByTimegrouping.Key.TimeGrouping, reportGroupType)} where");
                 sql.AppendLine(
                     string.Join(" or ",
@@ -352,7 +352,7 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
                 }
 
                 sql.AppendLine(
-                    $"select ReportId, Hour, CommonId, {hourByTimegrouping.Key.HourSign}TotalSeconds");
+                    $"select ReportId, Hour, CommonId, {hourByTimegrouping.Key.HourSign}TotalSeconds TotalSeconds");
                 sql.AppendLine($"from {GetGroupTimeTableName(hourByTimegrouping.Key.TimeGrouping, reportGroupType)} where");
                 sql.AppendLine(
                     string.Join(" or ",
@@ -418,7 +418,7 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
                     sql.AppendLine("union all");
                 }
 
-                sql.AppendLine($"select ReportId, Hour, CommonId, {hourByTimegrouping.Key.HourSign}TotalSeconds");
+                sql.AppendLine($"select ReportId, Hour, CommonId, {hourByTimegrouping.Key.HourSign}TotalSeconds TotalSeconds");
                 sql.AppendLine($"from {GetGroupTimeTableName(hourByTimegrouping.Key.TimeGrouping, reportGroupType)} where");
                 sql.AppendLine(string.Join(" or ", hourByTimegrouping.Value.Select(h => $"Hour between {(int)h.From} and {(int)h.To}")));
             }
@@ -453,7 +453,7 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
                     sql.AppendLine("union all");
                 }
 
-                sql.AppendLine($"select ReportId, Hour, CommonId, {hourByTimegrouping.Key.HourSign}TotalSeconds");
+                sql.AppendLine($"select ReportId, Hour, CommonId, {hourByTimegrouping.Key.HourSign}TotalSeconds TotalSeconds");
                 sql.AppendLine($"from {GetGroupTimeTableName(hourByTimegrouping.Key.TimeGrouping, reportGroupType)} where");
                 sql.AppendLine(string.Join(" or ",hourByTimegrouping.Value.Select(h => $"Hour between {(int)h.From} and {(int)h.To}")));
             }
@@ -487,7 +487,7 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
                     sql.AppendLine("union all");
                 }
 
-                sql.AppendLine($"select ReportId, CommonId, {GetDateSql("Hour", dateType, firstDayOfWeek, shiftDayStart)} \"Day\", {hourByTimegrouping.Key.HourSign}TotalSeconds, Hour");
+                sql.AppendLine($"select ReportId, CommonId, {GetDateSql("Hour", dateType, firstDayOfWeek, shiftDayStart)} \"Day\", {hourByTimegrouping.Key.HourSign}TotalSeconds TotalSeconds, Hour");
                 sql.AppendLine($"from {GetGroupTimeTableName(hourByTimegrouping.Key.TimeGrouping, reportGroupType)} where");
                 sql.AppendLine(string.Join(" or ",hourByTimegrouping.Value.Select(h => $"Hour between {(int)h.From} and {(int)h.To}")));
             }

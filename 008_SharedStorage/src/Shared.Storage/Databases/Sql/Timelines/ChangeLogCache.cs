@@ -4,7 +4,7 @@ using Shared.Storage.Timelines;
 namespace Shared.Storage.Databases.Sql.Timelines
 {
 	/// <summary>
-	/// The change-log rows written by this program, by change-log key.
+	/// The change-log rows read or written by this program, by change-log key: copies of their own.
 	/// </summary>
 	public class ChangeLogCache
 	{
@@ -16,9 +16,13 @@ namespace Shared.Storage.Databases.Sql.Timelines
 			return _changeLogs.TryGetValue(changeLogKey, out changeLog) ? changeLog : null;
 		}
 
-		public void Set(ChangeLogRow changeLog)
+		/// <summary>
+		/// Keeps a copy of the row; one written in a transaction only until the transaction ends, committed or not, so that the next read takes what the database holds.
+		/// </summary>
+		public void Set(ChangeLogRow changeLog, IDatabaseQueryable queryable = null)
 		{
-			_changeLogs[changeLog.ChangeLogKey] = changeLog;
+			_changeLogs[changeLog.ChangeLogKey] = new ChangeLogRow { ChangeLogKey = changeLog.ChangeLogKey, State = changeLog.State, Timestamp = changeLog.Timestamp };
+			(queryable as IDatabaseTransaction)?.WhenEnded(() => _changeLogs.TryRemove(changeLog.ChangeLogKey, out _));
 		}
 	}
 }

@@ -28,6 +28,8 @@ namespace Shared.Storage.Databases.Sql.Timelines
 
 		string UpdateChangeLogSql();
 
+		string GetChangeLogSql();
+
 		string CreateChangeSql(string changeLogKey);
 
 		DbTable ContentTable(string changeLogKey);

@@ -40,7 +40,20 @@ namespace Shared.Storage.Databases.Sql.Timelines
 
 		public ChangeLogRow GetChangeLog(string changeLogKey)
 		{
-			return _changeLogCache.Get(changeLogKey);
+			var changeLog = _changeLogCache.Get(changeLogKey);
+			if (changeLog != null)
+				return changeLog;
+			using (var connection = _database.OpenConnectionAsync(CancellationToken.None).GetAwaiter().GetResult())
+			{
+				var queryable = (IDatabaseQueryable) connection;
+				CreateChangeLogTable(queryable);
+				changeLog = queryable.ExecuteReader(_timelineDatabaseProvider.GetChangeLogSql(),
+					r => new ChangeLogRow { ChangeLogKey = Convert.ToString(r["ChangeLogKey"]), State = r["State"] as string, Timestamp = (byte[]) r["Timestamp"] },
+					DbQueryParameter.Create("ChangeLogKey", changeLogKey)).FirstOrDefault();
+			}
+			if (changeLog != null)
+				_changeLogCache.Set(changeLog);
+			return changeLog;
 		}
 
 		public ChangeLogRow CreateChangeLog(IDatabaseQueryable queryable, string changeLogKey, string state)
@@ -51,7 +64,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 				DbQueryParameter.Create("ChangeLogKey", changeLog.ChangeLogKey),
 				DbQueryParameter.Create("State", changeLog.State),
 				DbQueryParameter.Create("Timestamp", changeLog.Timestamp));
-			_changeLogCache.Set(changeLog);
+			_changeLogCache.Set(changeLog, queryable);
 			return changeLog;
 		}
 
@@ -66,7 +79,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 				DbQueryParameter.Create("CurrentTimestamp", currentTimestamp));
 			if (updated == 0)
 				return null;
-			_changeLogCache.Set(changeLog);
+			_changeLogCache.Set(changeLog, queryable);
 			return changeLog;
 		}
 
