@@ -156,9 +156,11 @@ namespace ManicTimeServer.Tests
             var folder = new ReportFolderRow { FolderId = "f1", Key = "fk", Name = "folder" };
             ChangeLogRow created;
             int a;
+            // Got or created on a new database, in one transaction.
             using (var tx = await timeline.StartTransactionAsync(CancellationToken.None))
             {
-                created = timeline.CreateChangeLog(tx, "log", "Created");
+                created = timeline.GetChangeLog("log") ?? timeline.CreateChangeLog(tx, "log", "Created");
+                Assert.Null(timeline.GetChangeLog("other"));
                 tx.Commit();
             }
             using (var tx = await db.StartTransactionAsync(CancellationToken.None))

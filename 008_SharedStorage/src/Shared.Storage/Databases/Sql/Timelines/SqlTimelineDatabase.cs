@@ -18,6 +18,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 		private readonly ISqlDatabase _database;
 		private readonly ISqlTimelineDatabaseProvider _timelineDatabaseProvider;
 		private readonly ChangeLogCache _changeLogCache;
+		private readonly Lazy<bool> _changeLogTable;
 
 		public SqlDocumentDatabase DocumentDatabase { get; }
 
@@ -29,12 +30,14 @@ namespace Shared.Storage.Databases.Sql.Timelines
 			_database = databaseProvider.GetDatabase(timelineDatabaseProvider.ConnectionString);
 			_timelineDatabaseProvider = timelineDatabaseProvider;
 			_changeLogCache = changeLogCache;
+			_changeLogTable = new Lazy<bool>(CreateChangeLogTable, LazyThreadSafetyMode.PublicationOnly);
 			DocumentDatabase = documentDatabase;
 			Sequence = sequence;
 		}
 
 		public Task<IDatabaseTransaction> StartTransactionAsync(CancellationToken cancellationToken)
 		{
+			_ = _changeLogTable.Value;
 			return _database.StartTransactionAsync(cancellationToken);
 		}
 
@@ -43,11 +46,10 @@ namespace Shared.Storage.Databases.Sql.Timelines
 			var changeLog = _changeLogCache.Get(changeLogKey);
 			if (changeLog != null)
 				return changeLog;
+			_ = _changeLogTable.Value;
 			using (var connection = _database.OpenConnectionAsync(CancellationToken.None).GetAwaiter().GetResult())
 			{
-				var queryable = (IDatabaseQueryable) connection;
-				CreateChangeLogTable(queryable);
-				changeLog = queryable.ExecuteReader(_timelineDatabaseProvider.GetChangeLogSql(),
+				changeLog = ((IDatabaseQueryable) connection).ExecuteReader(_timelineDatabaseProvider.GetChangeLogSql(),
 					r => new ChangeLogRow { ChangeLogKey = Convert.ToString(r["ChangeLogKey"]), State = r["State"] as string, Timestamp = (byte[]) r["Timestamp"] },
 					DbQueryParameter.Create("ChangeLogKey", changeLogKey)).FirstOrDefault();
 			}
@@ -198,6 +200,14 @@ namespace Shared.Storage.Databases.Sql.Timelines
 		private void CreateChangeLogTable(IDatabaseQueryable queryable)
 		{
 			queryable.ExecuteNonQuery(_timelineDatabaseProvider.CreateChangeLogTableSql());
+		}
+
+		// Made once on a connection of its own, so that no read of the ChangeLog table writes while a caller holds a transaction.
+		private bool CreateChangeLogTable()
+		{
+			using (var connection = _database.OpenConnectionAsync(CancellationToken.None).GetAwaiter().GetResult())
+				CreateChangeLogTable((IDatabaseQueryable) connection);
+			return true;
 		}
 
 		private static DbQueryParameter[] ListParameters<T>(string name, IEnumerable<T> values)
