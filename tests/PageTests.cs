@@ -44,6 +44,8 @@ namespace ManicTimeServer.Tests
             Assert.Equal(new[] { "js/libs/jquery-1.10.1.js", "js/libs/moment.js", "js/libs/angular.1.0.7.js", "js/libs/jquery-ui-1.10.3.custom.js" }, scripts);
             Assert.All(scripts, s => Assert.True(new FileInfo(Path.Combine(Paths.ApplicationDir, "WebContent", s)).Length > 0, s));
             Assert.Contains("url: 'http://localhost:8080/tagcombinationlist'", page);
+            Assert.Contains("$scope.tags = data.tagCombinations;", page);
+            Assert.Contains("source: function (request, response) {", page);
         }
 
         [Fact]

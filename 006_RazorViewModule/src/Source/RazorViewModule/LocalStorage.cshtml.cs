@@ -25,7 +25,9 @@ WriteLiteral(@"
         app.directive('autoComplete', function ($timeout) {
             return function (scope, element, iAttrs) {
                 element.autocomplete({
-                    source: scope[iAttrs.uiItems],
+                    source: function (request, response) {
+                        response($.ui.autocomplete.filter(scope[iAttrs.uiItems] || [], request.term));
+                    },
                     select: function () {
                         $timeout(function () {
                             element.trigger('input');
@@ -49,6 +51,7 @@ WriteLiteral(@"
                             var timelineDOM = $('<div></div>').text(item);
                             $('#TagContainer').append(timelineDOM);
                         });
+                        $scope.tags = data.tagCombinations;
                         localStorage[""tags""] = JSON.stringify(data.tagCombinations);
                         alert('updated!');
                     },
