@@ -61,16 +61,12 @@ namespace Shared.Storage.SQLite
 			else
 			{
 				return new SQLiteDatabase(
-					async ct =>
+					ct => Task.Run(() =>
 					{
-						var connection = await Task.Run(() =>
-						{
-							var c = _databaseProvider.CreateConnection(connectionString);
-							c.Open();
-							return c;
-						}, ct);
-						return connection;
-					},
+						var c = _databaseProvider.CreateConnection(connectionString);
+						c.Open();
+						return c;
+					}, ct),
 					c => c.Dispose());
 			}
 		}

@@ -36,7 +36,7 @@ namespace Shared.Storage.MsSql.Timelines
                 SqlChangeLogTableNameGenerator.TableNamePrefix.Replace("_", "[_]"));
         }
 
-        public string GetChangeRows(string changeLogKey)
+        public string GetChangeRowsSql(string changeLogKey)
         {
             return string.Format("select LastSequence, ContentId from {0} where LastSequence between @FromLastSequence and @ToLastSequence", GetChangeLogChangeTableName(changeLogKey));
         }

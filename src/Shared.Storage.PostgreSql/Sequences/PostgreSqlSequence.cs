@@ -13,11 +13,10 @@ namespace Shared.Storage.PostgreSql.Sequences
 
         public int? GetCurrentValue(IDatabaseQueryable queryable, string name)
         {
-            var currentValue = queryable.ExecuteScalar(
+            return queryable.ExecuteScalar(
                     "select Value From Sequence where Name = @Name",
                     DbQueryParameter.Create("Name", name))
                 .AsNullableInt32();
-            return currentValue;
         }
 
         public virtual int GetNextValue(IDatabaseQueryable queryable, string name, int incrementBy)

@@ -16,10 +16,8 @@ namespace Shared.Storage.SQLite.Sequences
 				builder.RegisterType<SQLiteSequence>();
 			}
 
-			builder.RegisterDatabaseUpdater(getConnectionString, "Sequence", new ISqlDatabaseVersionUpdater[]
-			{
-				new SqlScriptDatabaseVersionUpdater(new Version(1, 0, 0, 0), SequenceScripts.V1_0_0_0)
-			});
+			builder.RegisterDatabaseUpdater(getConnectionString, "Sequence",
+				new SqlScriptDatabaseVersionUpdater(new Version(1, 0, 0, 0), SequenceScripts.V1_0_0_0));
 		}
 
 		private static readonly HashSet<ContainerBuilder> _registeredBuilders = new HashSet<ContainerBuilder>();

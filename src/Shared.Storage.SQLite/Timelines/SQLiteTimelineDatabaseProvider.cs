@@ -26,7 +26,7 @@ namespace Shared.Storage.SQLite.Timelines
 			return string.Format(@"select name from sqlite_master where type='table' AND name like '{0}%' escape '\'", SqlChangeLogTableNameGenerator.TableNamePrefix.Replace("_", "\\_"));
 		}
 
-		public string GetChangeRows(string changeLogKey)
+		public string GetChangeRowsSql(string changeLogKey)
 		{
 			return string.Format("select LastSequence, ContentId from {0} where LastSequence between @FromLastSequence and @ToLastSequence", GetChangeLogChangeTableName(changeLogKey));
 		}

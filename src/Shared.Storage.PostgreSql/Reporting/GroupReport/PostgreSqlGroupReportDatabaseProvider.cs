@@ -64,7 +64,7 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
                 $"where CommonId = @CommonId{queryIndex}";
         }
 
-        public string ColllectCommonGroupGarbageSql()
+        public string CollectCommonGroupGarbageSql()
         {
             return
                 $"delete from {TablePrefix}CommonGroup where CommonId in " +
@@ -114,23 +114,21 @@ namespace Shared.Storage.PostgreSql.Reporting.GroupReport
         public string GetGroupTimesSql(GroupReportTimeTableRule timeTableRule, byte reportGroupType,
             IEnumerable<string> hourParameters)
         {
-            var getHourTotalsSql =
+            return
                 $"select Hour, CommonId, TotalSeconds{GetDayOfWeekColumn(timeTableRule)} " +
                 $"from {GetGroupTimeTableName(timeTableRule.TimeGrouping, reportGroupType)} " +
                 $"where ReportId = @ReportId {GetDayOfWeekCondition(timeTableRule, "@")} " +
                 $"and Hour in ({string.Join(",", hourParameters.Select(p => "@" + p))})";
-            return getHourTotalsSql;
         }
 
         public string GetGroupTimeDuplicatesSql(GroupReportTimeTableRule timeTableRule, byte reportGroupType)
         {
-            var findDuplicatesSql =
+            return
                 $"select gto.Hour, gto.TotalSeconds, gtn.TotalSeconds{GetDayOfWeekColumn(timeTableRule, "gto.")} " +
                 $"from {GetGroupTimeTableName(timeTableRule.TimeGrouping, reportGroupType)} gto " +
                 $"join {GetGroupTimeTableName(timeTableRule.TimeGrouping, reportGroupType)} gtn " +
                 $"on gto.ReportId = gtn.ReportId and gto.Hour = gtn.Hour {GetDayOfWeekCondition(timeTableRule, "gto.", "gtn.")} " +
                 "where gto.ReportId = @ReportId and gto.CommonId = @OldCommonId and gtn.CommonId = @NewCommonId";
-            return findDuplicatesSql;
         }
 
         public string UpdateGroupTimeSql(GroupReportTimeTableRule timeTableRule, byte reportGroupType, int reportId,

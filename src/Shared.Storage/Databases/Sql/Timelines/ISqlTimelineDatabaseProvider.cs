@@ -16,7 +16,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 
 		string GetChangeLogTablesSql();
 
-		string GetChangeRows(string changeLogKey);
+		string GetChangeRowsSql(string changeLogKey);
 
 		string GetContentSql(string changeLogKey);
 

@@ -114,7 +114,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 
 		public List<ChangeRow> GetChanges(IDatabaseQueryable queryable, string changeLogKey, int fromLastSequence, int toLastSequence)
 		{
-			return queryable.ExecuteReader(_timelineDatabaseProvider.GetChangeRows(changeLogKey),
+			return queryable.ExecuteReader(_timelineDatabaseProvider.GetChangeRowsSql(changeLogKey),
 				r => new ChangeRow { LastSequence = Convert.ToInt32(r["LastSequence"]), ContentId = Convert.ToInt32(r["ContentId"]) },
 				DbQueryParameter.Create("FromLastSequence", fromLastSequence),
 				DbQueryParameter.Create("ToLastSequence", toLastSequence));

@@ -23,7 +23,7 @@ namespace Shared.Storage.Reporting.GroupReport.Sql
 
 		string UpdateCommonGroupSql(int? queryIndex);
 
-		string ColllectCommonGroupGarbageSql();
+		string CollectCommonGroupGarbageSql();
 
 		string GetCommonGroupListIdsSql(IEnumerable<string> keyHashParameters);
 

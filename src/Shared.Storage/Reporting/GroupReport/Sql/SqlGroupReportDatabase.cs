@@ -45,7 +45,7 @@ namespace Shared.Storage.Reporting.GroupReport.Sql
 
 		public int CollectCommonGroupGarbage(IDatabaseTransaction transaction)
 		{
-			return transaction.ExecuteNonQuery(_provider.ColllectCommonGroupGarbageSql());
+			return transaction.ExecuteNonQuery(_provider.CollectCommonGroupGarbageSql());
 		}
 
 		public List<GroupReportCommonId> GetCommonGroupListIds(IDatabaseQueryable queryable, byte reportGroupType, IEnumerable<string> keyHashes)
