@@ -61,10 +61,10 @@ namespace Shared.Storage.DatabaseInitialization.Sql
 					}
 				}
 
-				var version = ReadRegistryRow(queryable, VersionKey);
-				versionRow = version == null ? null : new DatabaseVersionRow { Version = new Version(version.Value), Timestamp = version.Timestamp };
-				var lastUse = ReadRegistryRow(queryable, LastUseKey);
-				lastUseRow = lastUse == null ? null : new DatabaseLastUseRow { Version = new Version(lastUse.Value), Timestamp = lastUse.Timestamp };
+				var versionRegistryRow = ReadRegistryRow(queryable, VersionKey);
+				versionRow = versionRegistryRow == null ? null : new DatabaseVersionRow { Version = new Version(versionRegistryRow.Value), Timestamp = versionRegistryRow.Timestamp };
+				var lastUseRegistryRow = ReadRegistryRow(queryable, LastUseKey);
+				lastUseRow = lastUseRegistryRow == null ? null : new DatabaseLastUseRow { Version = new Version(lastUseRegistryRow.Value), Timestamp = lastUseRegistryRow.Timestamp };
 			}
 
 			var programVersion = _updaters.Max(u => u.Version);

@@ -18,7 +18,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 		private readonly ISqlDatabase _database;
 		private readonly ISqlTimelineDatabaseProvider _timelineDatabaseProvider;
 		private readonly ChangeLogCache _changeLogCache;
-		private readonly Lazy<bool> _changeLogTable;
+		private readonly Lazy<bool> _changeLogTableCreated;
 
 		public SqlDocumentDatabase DocumentDatabase { get; }
 
@@ -30,14 +30,14 @@ namespace Shared.Storage.Databases.Sql.Timelines
 			_database = databaseProvider.GetDatabase(timelineDatabaseProvider.ConnectionString);
 			_timelineDatabaseProvider = timelineDatabaseProvider;
 			_changeLogCache = changeLogCache;
-			_changeLogTable = new Lazy<bool>(CreateChangeLogTable, LazyThreadSafetyMode.PublicationOnly);
+			_changeLogTableCreated = new Lazy<bool>(CreateChangeLogTable, LazyThreadSafetyMode.PublicationOnly);
 			DocumentDatabase = documentDatabase;
 			Sequence = sequence;
 		}
 
 		public Task<IDatabaseTransaction> StartTransactionAsync(CancellationToken cancellationToken)
 		{
-			_ = _changeLogTable.Value;
+			_ = _changeLogTableCreated.Value;
 			return _database.StartTransactionAsync(cancellationToken);
 		}
 
@@ -46,7 +46,7 @@ namespace Shared.Storage.Databases.Sql.Timelines
 			var changeLog = _changeLogCache.Get(changeLogKey);
 			if (changeLog != null)
 				return changeLog;
-			_ = _changeLogTable.Value;
+			_ = _changeLogTableCreated.Value;
 			using (var connection = _database.OpenConnectionAsync(CancellationToken.None).GetAwaiter().GetResult())
 			{
 				changeLog = ((IDatabaseQueryable) connection).ExecuteReader(_timelineDatabaseProvider.GetChangeLogSql(),
