@@ -15,7 +15,7 @@ namespace Oblatix.ManicTime.Server.Shell
 {
     public class Program
     {
-        private const int Win32ErrorCanceledByUser = unchecked((int) 0x80004005);
+        private const int Win32ErrorCanceledByUser = 1223;
 
         private static int Main( string[] args )
         {
@@ -195,7 +195,7 @@ namespace Oblatix.ManicTime.Server.Shell
             catch ( Win32Exception x )
             {
                 ApplicationLog.WriteError( x );
-                if ( x.ErrorCode == Win32ErrorCanceledByUser )
+                if ( x.NativeErrorCode == Win32ErrorCanceledByUser )
                 {
                     ConsoleWriter.Error( "Canceled by user." );
                     return true;
