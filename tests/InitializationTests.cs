@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Autofac;
+using Npgsql;
 using Oblatix.ManicTime.Common;
 using Oblatix.ManicTime.Shared;
 using Shared.Storage.DatabaseInitialization.Sql;
@@ -110,6 +112,18 @@ namespace ManicTimeServer.Tests
             while (exception.InnerException != null)
                 exception = exception.InnerException;
             Assert.Equal("Sql Server connection string missing at document.database.connectionString", exception.Message);
+        }
+
+        [Fact]
+        public void PostgreSqlDatabaseThatDoesNotExist_IsToBeCreatedManually()
+        {
+            var connectionString = JsonValue.Create(new NpgsqlConnectionStringBuilder(Environment.GetEnvironmentVariable("ManicTimeTestPostgreSql")) { Database = "missing" }.ConnectionString).ToJsonString();
+            using var host = TestHost.Create($@"{{""document"":{{""database"":{{""provider"":""PostgreSql"",""connectionString"":{connectionString}}}}}," +
+                                             @"""other"":{""database"":{""provider"":""SQLite""}},""reporting"":{""database"":{""provider"":""SQLite""}}}", false);
+            var exception = Record.Exception(() => host.Controller.Initialize());
+            while (exception.InnerException != null)
+                exception = exception.InnerException;
+            Assert.Equal("Database needs to be created manually.", exception.Message);
         }
 
         [Fact]

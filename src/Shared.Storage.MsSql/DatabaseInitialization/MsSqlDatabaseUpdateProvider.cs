@@ -13,6 +13,8 @@ namespace Shared.Storage.MsSql.DatabaseInitialization
 {
     public class MsSqlDatabaseUpdateProvider : IDatabaseUpdaterProvider
     {
+        private const int CannotOpenDatabase = 4060;
+
         private readonly string _connectionString;
         private readonly MsSqlDatabase _database;
         
@@ -46,9 +48,16 @@ namespace Shared.Storage.MsSql.DatabaseInitialization
 
         public bool DatabaseExists()
         {
-            using (var connection = OpenConnection())
+            try
             {
-                EnsureSnapshotIsolationAllowed(connection, new SqlConnectionStringBuilder(_connectionString).InitialCatalog);
+                using (var connection = OpenConnection())
+                {
+                    EnsureSnapshotIsolationAllowed(connection, new SqlConnectionStringBuilder(_connectionString).InitialCatalog);
+                }
+            }
+            catch (AggregateException x) when (x.InnerException is SqlException { Number: CannotOpenDatabase })
+            {
+                return false;
             }
 
             return true;

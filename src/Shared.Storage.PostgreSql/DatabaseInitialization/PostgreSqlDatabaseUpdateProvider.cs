@@ -39,8 +39,15 @@ namespace Shared.Storage.PostgreSql.DatabaseInitialization
 
         public bool DatabaseExists()
         {
-            using (OpenConnection())
+            try
             {
+                using (OpenConnection())
+                {
+                }
+            }
+            catch (AggregateException x) when (x.InnerException is PostgresException { SqlState: PostgresErrorCodes.InvalidCatalogName })
+            {
+                return false;
             }
 
             return true;
