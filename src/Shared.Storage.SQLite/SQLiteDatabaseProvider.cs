@@ -64,7 +64,15 @@ namespace Shared.Storage.SQLite
 					ct => Task.Run(() =>
 					{
 						var c = _databaseProvider.CreateConnection(connectionString);
-						c.Open();
+						try
+						{
+							c.Open();
+						}
+						catch
+						{
+							c.Dispose();
+							throw;
+						}
 						return c;
 					}, ct),
 					c => c.Dispose());

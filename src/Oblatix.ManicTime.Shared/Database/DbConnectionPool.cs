@@ -44,14 +44,16 @@ namespace Oblatix.ManicTime.Shared.Database
                         return _idle.Pop().Connection;
                     _openCount++;
                 }
+                IDbConnection connection = null;
                 try
                 {
-                    var connection = _createConnection();
+                    connection = _createConnection();
                     connection.Open();
                     return connection;
                 }
                 catch
                 {
+                    connection?.Dispose();
                     lock (_idle)
                         _openCount--;
                     throw;
