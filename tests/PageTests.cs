@@ -45,6 +45,7 @@ namespace ManicTimeServer.Tests
             Assert.All(scripts, s => Assert.True(new FileInfo(Path.Combine(Paths.ApplicationDir, "WebContent", s)).Length > 0, s));
             Assert.Contains("url: 'http://localhost:8080/tagcombinationlist'", page);
             Assert.Contains("$scope.tags = data.tagCombinations;", page);
+            Assert.Contains("<div id=\"TagContainer\"></div>", page);
             Assert.Contains("source: function (request, response) {", page);
         }
 

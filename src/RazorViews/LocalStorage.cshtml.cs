@@ -47,6 +47,7 @@ WriteLiteral(@"
                     type: 'GET',
                     contentType: 'application/json',
                     success: function(data) {
+                        $('#TagContainer').empty();
                         $.each(data.tagCombinations, function(i, item) {
                             var timelineDOM = $('<div></div>').text(item);
                             $('#TagContainer').append(timelineDOM);
@@ -153,6 +154,7 @@ WriteLiteral(@"
         <button ng-click=""refreshData()"">Refresh tag data</button>
         <button ng-click=""sendData()"">Send tags to server</button>
     </div>
+    <div id=""TagContainer""></div>
     <div>
         <span ng-show=""started"">Current tag: {{currentTagActivity.title}} ({{duration}})</span>
         <input auto-complete ui-items=""tags"" ng-model=""selectedTag"" ng-hide=""started"">
